@@ -22,6 +22,7 @@ public class PauseManager : MonoBehaviour
 
     void Update()
     {
+        player = Player.Instance; // игрок создаётся LevelGenerator во время игры
         if (Input.GetKeyDown(KeyCode.Escape))
         {
             if (isPaused)
