@@ -183,6 +183,8 @@ public static class Program
         var log = new StringWriter();
         Console.SetOut(log); // Debug output is drawn under the grid
         var scene = GameScene.Build();
+        scene.geminiClient.geminiApiBase = Environment.GetEnvironmentVariable("GEMINI_API_URL") ?? scene.geminiClient.geminiApiBase;
+        scene.geminiClient.geminiApiKey = Environment.GetEnvironmentVariable("GEMINI_API_KEY") ?? scene.geminiClient.geminiApiKey;
         var lines = new List<string>();
 
         var keys = new ConcurrentQueue<char>();

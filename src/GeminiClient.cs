@@ -10,7 +10,8 @@ using UnityEngine.Networking;
 /// </summary>
 public class GeminiClient : MonoBehaviour
 {
-    private string apiUrl => "https://generativelanguage.googleapis.com/v1beta/models/gemini-2.0-flash:generateContent?key=" + geminiApiKey;
+    private string apiUrl => geminiApiBase + "/v1beta/models/gemini-2.0-flash:generateContent?key=" + geminiApiKey;
+    public string geminiApiBase = "https://generativelanguage.googleapis.com";
     public string geminiApiKey = "YOUR_GEMINI_API_KEY";
 
     /// <summary>
