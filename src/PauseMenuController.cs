@@ -34,8 +34,8 @@ public class PauseMenuController : MonoBehaviour
 
     public void QuitToMainMenu()
     {
-        // Time is not reset here, so if paused with timeScale 0 the WaitForSeconds below never
-        // returns.
+        // Restores time first; otherwise WaitForSeconds in the quit coroutine would never finish.
+        Time.timeScale = 1f;
         StartCoroutine(QuitWithExitRequest());
     }
 
@@ -80,5 +80,6 @@ public class PauseMenuController : MonoBehaviour
 
     public void ExitGame()
     {
+        Application.Quit();
     }
 }

@@ -144,8 +144,8 @@ public class Player : MonoBehaviour
         foreach (var spike in spikes)
         {
             // Damage comes in addition to the move's own step, so a raised spike costs two; it is
-            // checked before the toggle in OnMoveAction.
-            if (spike && Vector3.Distance(spike.transform.position, targetPosition) < 0.1f && spike.spikeUp)
+            // checked before the toggle in OnMoveAction. Compared on the grid: spikes lie at z = 1.
+            if (spike && Vector2.Distance(spike.transform.position, targetPosition) < 0.1f && spike.spikeUp)
             {
                 OnSpikeDamage(); // урон от поднятых шипов
             }

@@ -39,8 +39,8 @@ public class Push : MonoBehaviour
         {
             if (spike == null) continue;
 
-            // Uses a 0.1 tolerance, so a spike counts when it sits on the target cell.
-            if (Vector3.Distance(spike.transform.position, targetPosition) < 0.1f)
+            // Compared on the grid (x and y), so a spike at z = 1 counts when it sits on the target cell.
+            if (Vector2.Distance(spike.transform.position, targetPosition) < 0.1f)
             {
                 // Only enemies die on raised spikes; other objects move onto them.
                 if (spike.spikeUp && CompareTag("Enemy"))
