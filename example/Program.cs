@@ -214,6 +214,5 @@ public static class Program
             shown = picture;
             Thread.Sleep(16);
         }
-        screen.Write(log.ToString());
     }
 }

@@ -87,8 +87,8 @@ namespace UnityEngine.Networking
         private static readonly HttpClient client = new HttpClient();
         private readonly Dictionary<string, string> headers = new Dictionary<string, string>();
 
-        public string url;
-        public string method;
+        private readonly string url;
+        private readonly string method;
         public UploadHandlerRaw uploadHandler;
         public DownloadHandlerBuffer downloadHandler;
         public Result result { get; private set; }
