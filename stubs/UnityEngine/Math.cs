@@ -78,10 +78,12 @@ namespace UnityEngine
 
     public static class Random
     {
+        internal static System.Random generator = new System.Random();
+
         /// <summary>
         /// The maximum is left out, as in Unity's int overload.
         /// </summary>
         public static int Range(int minInclusive, int maxExclusive) =>
-            maxExclusive <= minInclusive ? minInclusive : System.Random.Shared.Next(minInclusive, maxExclusive);
+            maxExclusive <= minInclusive ? minInclusive : generator.Next(minInclusive, maxExclusive);
     }
 }
