@@ -1,6 +1,6 @@
 // The example does the engine's part: it builds the scene that the scripts expect, as the editor
 // would hold it, runs about 60 frames a second, turns keys into what a player does and draws the
-// grid as text. Run it from the folder where the game keeps current_user.txt, player.db and game.txt.
+// grid as text. Run it from the folder where the game keeps current_user.txt and game.txt.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

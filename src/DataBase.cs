@@ -10,10 +10,10 @@ using SQLite4Unity3d;
 public static class DataBase
 {
     /// <summary>
-    /// Resolved against the process working directory, not Application.persistentDataPath, so the
-    /// file lands wherever the game was launched from.
+    /// In Application.persistentDataPath, so the file stays the same wherever the game was launched
+    /// from.
     /// </summary>
-    private static string dbPath => Path.Combine(Directory.GetCurrentDirectory(), "player.db");
+    private static string dbPath => Path.Combine(Application.persistentDataPath, "player.db");
 
     // Сохраняем или обновляем прогресс
     public static void SaveProgress(string playerName, int level, int steps)

@@ -36,10 +36,8 @@ public class GeminiClient : MonoBehaviour
         _    => "экспертный"
     };
 
-  // Doubled braces stay literal here because this is concatenation, not string.Format, so the
-  // model sees "{{" in the sample.
   string prompt = "Сгенерируй " + difficulty + " вопрос по теме программирования. Верни **ТОЛЬКО** ЧИСТЫЙ JSON в следующем формате: " +
-                "{{\"question\":\"...\",\"options\":[\"...\", \"...\", \"...\", \"...\"],\"correctIndex\":номер_правильного_ответа}}. " +
+                "{\"question\":\"...\",\"options\":[\"...\", \"...\", \"...\", \"...\"],\"correctIndex\":номер_правильного_ответа}. " +
                 "Варианты ответов должны быть максимально краткими (одно-два слова), чтобы помещались в кнопки. " +
                 "Всегда 4 варианта, **только один** из них правильный. Позиция правильного ответа (correctIndex) должна быть **разной каждый раз**. " +
                 "Исключи повторяющиеся вопросы. Никаких пояснений или лишнего текста — только JSON.";
@@ -61,7 +59,7 @@ public class GeminiClient : MonoBehaviour
     };
 
     string json = JsonUtility.ToJson(requestData);
-    UnityWebRequest request = new UnityWebRequest(apiUrl, "POST");
+    using UnityWebRequest request = new UnityWebRequest(apiUrl, "POST");
     byte[] bodyRaw = Encoding.UTF8.GetBytes(json);
     request.uploadHandler = new UploadHandlerRaw(bodyRaw);
     request.downloadHandler = new DownloadHandlerBuffer();
@@ -78,9 +76,15 @@ public class GeminiClient : MonoBehaviour
     }
 
     var wrapper = JsonUtility.FromJson<GeminiResponse>(request.downloadHandler.text);
-    // Assumes at least one candidate and part; an empty or blocked response throws here outside
-    // any try.
-    string cleanText = wrapper.candidates[0].content.parts[0].text;
+    // An empty or blocked response has no candidate or part; it ends like a failed request.
+    var parts = wrapper?.candidates?.Length > 0 ? wrapper.candidates[0].content?.parts : null;
+    if (parts == null || parts.Length == 0)
+    {
+        Debug.LogError("Gemini Error: в ответе нет вопроса\n" + request.downloadHandler.text);
+        LoadingUIController.Instance.HideLoading();
+        yield break;
+    }
+    string cleanText = parts[0].text;
 
     // 🧹 Очищаем возможные кавычки, маркеры и пробелы
     cleanText = cleanText.Trim();

@@ -100,8 +100,10 @@ public class PauseManager : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
         elapsed += 0.5f;
 
-        // Read errors here are not caught and stop the coroutine.
-        string content = File.ReadAllText(path).Trim();
+        // A read error, e.g. while the launcher is writing the file, waits for the next poll.
+        string content;
+        try { content = File.ReadAllText(path).Trim(); }
+        catch (IOException) { continue; }
         if (content == "status=closed")
         {
             Debug.Log("[Unity] Java подтвердила статус closed — закрываемся.");

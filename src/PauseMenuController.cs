@@ -20,16 +20,18 @@ public class PauseMenuController : MonoBehaviour
 
     public void TogglePause()
     {
-        // The panel's active state is the only pause flag, and Player input is not blocked.
+        // The panel's active state is the only pause flag; Player input is blocked through SetPaused.
         bool isPaused = pausePanel.activeSelf;
         pausePanel.SetActive(!isPaused);
         Time.timeScale = isPaused ? 1 : 0;
+        if (Player.Instance != null) Player.Instance.SetPaused(!isPaused);
     }
 
     public void ResumeGame()
     {
         pausePanel.SetActive(false);
         Time.timeScale = 1f;
+        if (Player.Instance != null) Player.Instance.SetPaused(false);
     }
 
     public void QuitToMainMenu()
@@ -65,7 +67,9 @@ public class PauseMenuController : MonoBehaviour
             yield return new WaitForSeconds(0.5f);
             elapsed += 0.5f;
 
-            string content = File.ReadAllText(path).Trim();
+            string content;
+            try { content = File.ReadAllText(path).Trim(); }
+            catch (IOException) { continue; } // the launcher may be writing it; read again next time
             if (content == "status=closed")
             {
                 UnityEngine.Debug.Log("[Unity] Java подтвердила статус 'closed'. Закрываем Unity.");

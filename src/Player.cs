@@ -165,8 +165,8 @@ public class Player : MonoBehaviour
         ProgressTracker.Instance.currentSteps = steps;
         UpdateStepsUI();
 
-        // At zero or below the level restarts; later moves before the panel closes can push steps
-        // negative.
+        // At zero or below the level restarts; RestartLevel's SetProgress gives the player 30 steps
+        // again.
         if (steps <= 0)
         {
             RestartLevel();

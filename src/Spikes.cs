@@ -35,7 +35,8 @@ public class Spikes : MonoBehaviour
         if (spikeUp)
         {
             animator.SetTrigger("spikeUp");
-            // The collider turns on 0.15 s after raising but turns off at once when lowering.
+            // The collider turns on 0.15 s after raising, if the spikes are still up, but turns off at
+            // once when lowering.
             StartCoroutine(EnableColliderDelayed(0.15f));
         }
         else
@@ -48,12 +49,12 @@ public class Spikes : MonoBehaviour
     private IEnumerator EnableColliderDelayed(float delay)
     {
         yield return new WaitForSeconds(delay);
-        trigger.enabled = true;
+        trigger.enabled = spikeUp;
     }
 
     void OnTriggerEnter2D(Collider2D other)
     {
-        // The spikeUp check blocks damage while lowered spikes still have a collider.
+        // The spikeUp check keeps lowered spikes harmless.
         if (!spikeUp) return;
 
         if (other.CompareTag("Player"))

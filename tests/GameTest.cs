@@ -9,8 +9,8 @@ using Object = UnityEngine.Object;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Each test starts on an empty scene, in a fresh temporary folder that holds current_user.txt,
-/// player.db and game.txt, with the log caught.
+/// Each test starts on an empty scene, in a fresh temporary folder that holds current_user.txt and
+/// game.txt and, as XDG_CONFIG_HOME, the saved data's folder, with the log caught.
 /// </summary>
 public abstract class GameTest
 {
@@ -23,6 +23,7 @@ public abstract class GameTest
         string folder = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         Directory.SetCurrentDirectory(folder);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
         Console.SetOut(log);
     }
 

@@ -29,7 +29,8 @@ public class QuizTests : GameTest, IDisposable
     }
 
     /// <summary>
-    /// Plays alice at level 3, with Gemini answered on 127.0.0.1 by the queued quiz texts.
+    /// Plays alice at level 3, with Gemini answered on 127.0.0.1 by the queued quiz texts, then with
+    /// no candidates.
     /// </summary>
     private void PlayWithGemini(params string[] answers)
     {
@@ -46,8 +47,9 @@ public class QuizTests : GameTest, IDisposable
                 var request = JsonDocument.Parse(context.Request.InputStream).RootElement;
                 prompts.Enqueue($"{context.Request.HttpMethod} {context.Request.Url.AbsolutePath} " +
                                 request.GetProperty("contents")[0].GetProperty("parts")[0].GetProperty("text").GetString());
-                quizzes.TryDequeue(out string text);
-                byte[] body = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(new { candidates = new[] { new { content = new { parts = new[] { new { text } } } } } }));
+                byte[] body = Encoding.UTF8.GetBytes(quizzes.TryDequeue(out string text)
+                    ? JsonSerializer.Serialize(new { candidates = new[] { new { content = new { parts = new[] { new { text } } } } } })
+                    : "{\"candidates\":[]}");
                 context.Response.OutputStream.Write(body);
                 context.Response.Close();
             }
@@ -127,11 +129,18 @@ public class QuizTests : GameTest, IDisposable
         Assert.False(scene.quizPanel.activeSelf);
     }
 
-    [Fact]
-    public void RefusedConnectionLogsGeminiErrorAndHidesTheOverlay()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void RefusedConnectionOrEmptyReplyLogsGeminiErrorAndHidesTheOverlay(bool refused)
     {
-        Play();
-        scene.geminiClient.geminiApiBase = $"http://127.0.0.1:{FreePort()}";
+        if (refused)
+        {
+            Play();
+            scene.geminiClient.geminiApiBase = $"http://127.0.0.1:{FreePort()}";
+        }
+        else
+            PlayWithGemini(); // nothing queued: the reply holds no candidates
         TakeKeyToExit();
         RunUntil(() => !scene.loadingPanel.activeSelf);
         Assert.Contains("Gemini Error", log.ToString());

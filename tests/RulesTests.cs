@@ -32,20 +32,37 @@ public class RulesTests : GameTest
         Frames(15);
         Assert.Equal(new Vector2(3, 2), Cell(player.gameObject));
         Assert.Equal(24, player.steps);
+
+        var enemies = GameObject.FindGameObjectsWithTag("Enemy");
+        Put(First("Box"), 5, 2);
+        Put(enemies[0], 4, 2);
+        Key(KeyCode.D); // two kicks in a row, into the box, raise and lower the spike under the player
+        Put(enemies[1], 4, 2);
+        Key(KeyCode.D);
+        Frames(15);
+        Put(enemies[2], 4, 2);
+        Key(KeyCode.D); // it rises again, and hurts
+        Frames(15);
+        Assert.Equal(20, player.steps);
     }
 
     [Fact]
     public void PauseMenuControllerTogglesAndQuitsToMenuWhenTheLauncherAnswers()
     {
         Play();
+        Park();
         var menu = new GameObject("PauseMenu").AddComponent<PauseMenuController>();
         menu.pausePanel = scene.pausePanel;
         menu.TogglePause();
         Assert.True(scene.pausePanel.activeSelf);
         Assert.Equal(0f, Time.timeScale);
+        Key(KeyCode.D);
+        Assert.Equal(new Vector2(1, 1), Cell(player.gameObject));
         menu.ResumeGame();
         Assert.False(scene.pausePanel.activeSelf);
         Assert.Equal(1f, Time.timeScale);
+        Key(KeyCode.D);
+        Assert.Equal(new Vector2(2, 1), Cell(player.gameObject));
 
         menu.TogglePause();
         menu.QuitToMainMenu();

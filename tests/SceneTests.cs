@@ -136,7 +136,7 @@ public class SceneTests : GameTest
         Park();
         Key(KeyCode.D);
         Key(KeyCode.Escape);
-        File.Delete("player.db");
+        File.Delete(Path.Combine(Application.persistentDataPath, "player.db"));
         scene.exitButton.onClick.Invoke();
         Assert.Equal("status=request_exit", File.ReadAllText("game.txt"));
         Assert.Equal((1, 29), DataBase.LoadProgress("default"));

@@ -80,7 +80,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public enum Result { InProgress, Success, ConnectionError, ProtocolError }
 
@@ -101,6 +101,11 @@ namespace UnityEngine.Networking
         }
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
+
+        /// <summary>
+        /// Nothing native to release here: the client is shared and each response is disposed once read.
+        /// </summary>
+        public void Dispose() { }
 
         /// <summary>
         /// Sends in the background; a coroutine that yields the operation resumes once it is done.
