@@ -26,8 +26,7 @@ public class ProgressLoader : MonoBehaviour
         // ✅ Генерируем уровень
         if (levelGenerator != null)
         {
-            // Uses the loaded level as it comes from the database; only the tracker's copy is
-            // clamped.
+            // SetLevel clamps the loaded level to at least 1, as SetProgress does for the tracker.
             levelGenerator.SetLevel(level);
             levelGenerator.GenerateMap();
         }
